@@ -60,10 +60,10 @@ namespace KNmNcricBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException c)
             {
                 InicializaServer();
-                ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out countError, ref OwnerData);
+                throw new COMException(c.GetType().FullName + "  " + Message);
             }
             catch (System.TimeoutException te)
             {
