@@ -17,8 +17,12 @@ static class Program
         Console.WriteLine("Fecha del servidor: " + server.BuscarFechaServidor());
         int registros;
         Console.WriteLine("AS_GetRecords: " + server.AS_GetRecords("dspConsulta", -1, out registros, 0, "", ref parametros, ref owner));
-        server.EjecutarSQL(new object[] { args[4] }, out datos, out error);
-        Console.WriteLine("EjecutarSQL: " + ((object[])datos)[0]);
+        if (server.EjecutarSQL(new object[] { args[4] }, out datos, out error) != 0)
+        {
+            Console.WriteLine(error);
+            return 1;
+        }
+        Console.WriteLine("EjecutarSQL: " + string.Join(", ", (object[])datos ?? new object[0]));
         server.Dispose();
         return 0;
     }
