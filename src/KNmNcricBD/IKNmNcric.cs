@@ -9,7 +9,7 @@ namespace KNmNcricBD
     public interface IKNmNcric
     {
 
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string serviceName);
 
         int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
 

@@ -22,24 +22,24 @@ namespace KNmNcricBD
         Object g_data_in;
         Object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_server;
+        string g_serviceName;
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_serviceName);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
             {
                 throw new COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string serviceName)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_serviceName = serviceName;
             KactusDiscovery.ServiceWrapper<IKNmNcricWCF> com1;
-            com1 = new KactusDiscovery.ServiceWrapper<IKNmNcricWCF>(valueA, valueB);
+            com1 = new KactusDiscovery.ServiceWrapper<IKNmNcricWCF>(server, serviceName);
             com = com1.Channel;
         }
 
