@@ -38,9 +38,7 @@ namespace KNmNcricBD
         {
             g_server = server;
             g_serviceName = serviceName;
-            KactusDiscovery.ServiceWrapper<IKNmNcricWCF> com1;
-            com1 = new KactusDiscovery.ServiceWrapper<IKNmNcricWCF>(server, serviceName);
-            com = com1.Channel;
+            com = new KactusDiscovery.ServiceWrapper<IKNmNcricWCF>(server, serviceName).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
